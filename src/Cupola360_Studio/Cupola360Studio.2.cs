@@ -77,6 +77,7 @@ namespace Cupola360_Studio
             // The form publishes itself statically before InitializeComponent runs, so code using
             // static_inst early can see controls that are still null.
             static_inst = this;
+            m_cpu_monitor = new CPUMonitor();
 
             // init callback delegate
             delegate_LANEntry = new delegate_with_int_val(LANEntryUpdateUI);
@@ -366,6 +367,7 @@ namespace Cupola360_Studio
                     {
                         folder_file_count += 1;
                     }
+                    AddLanguageMenuItem(file_name);
                 }
             }
 

@@ -435,6 +435,9 @@ namespace Cupola360_Studio
 
             // The tray icon is made visible only after the prompts above have been queued.
             notifyIcon.Visible = true;
+
+            m_WindowCreator.CreateWindows(panelMainMiddle, m_form_navigator.panelVideo);
+            StartCameraSearch();
         }
 
         private void ShowNotification()

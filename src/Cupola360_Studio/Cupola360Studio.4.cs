@@ -317,11 +317,12 @@ namespace Cupola360_Studio
             }
 
             // These UI updates are queued with BeginInvoke, so they run on the UI thread in this
-            // order after this method returns.
+            // order after this method returns. The mode buttons are laid out only after
+            // SetInitDisplay has built their groups.
             BeginInvoke(delegate_show_edit_video_window, fov_value);
-            BeginInvoke(delegate_update_display_mode);
-
             BeginInvoke(delegate_set_init_display_mode);
+
+            BeginInvoke(delegate_update_display_mode);
 
             BeginInvoke(delegate_default_large_navigator);
         }

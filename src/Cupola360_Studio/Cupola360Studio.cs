@@ -1,14 +1,12 @@
 using System;
 using System.IO;
 using System.Windows.Forms;
-using KStudioSDK;
 using System.Reflection;
 using System.Runtime.Serialization.Json;
 using System.Net.Http;
-using CysarexProtocol.Parameter;
-using CysarexProtocol.ControlCmd;
 using Zeroconf;
 using System.Drawing;
+using IVCCoreCLR;
 
 namespace Cupola360_Studio
 {

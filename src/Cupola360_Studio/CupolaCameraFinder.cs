@@ -8,7 +8,8 @@ using Zeroconf;
 namespace Cupola360_Studio
 {
     /// <summary>
-    /// Direct mode uses a fixed camera address, and network mode uses mDNS discovery.
+    /// Direct mode uses the camera address set in Config.json (direct_mode_camera_ip), and network
+    /// mode uses mDNS discovery.
     /// </summary>
     class CupolaCameraFinder
     {
@@ -19,7 +20,7 @@ namespace Cupola360_Studio
         static IReadOnlyList<IZeroconfHost> cupola_list;
         public bool TryPingDirectModeCamera()
         {
-            IPAddress ip_req = IPAddress.Parse("192.168.47.1");
+            IPAddress ip_req = IPAddress.Parse(Cupola360Studio.static_inst.json_handler_inst.GetDirectModeCameraIP());
             Ping ping_request = new Ping();
             // Blocks the caller for up to 1000 ms while waiting for the reply.
             PingReply ping_reply = ping_request.Send(ip_req, 1000);
