@@ -141,7 +141,7 @@ namespace Cupola360_Studio.Tests
         }
 
         /// <summary>Clicks a control of the form by name, as a user would.</summary>
-        public static void Click(Cupola360Studio form, string control)
+        public static void Click(object form, string control)
         {
             object item = Get<object>(form, control);
             Call(item, item is ToolStripItem ? "PerformClick" : "OnClick", EventArgs.Empty);
