@@ -144,7 +144,14 @@ namespace Cupola360_Studio.Tests
         public static void Click(object form, string control)
         {
             object item = Get<object>(form, control);
-            Call(item, item is ToolStripItem ? "PerformClick" : "OnClick", EventArgs.Empty);
+            if (item is ToolStripItem)
+            {
+                ((ToolStripItem)item).PerformClick();
+            }
+            else
+            {
+                Call(item, "OnClick", EventArgs.Empty);
+            }
         }
 
         public static Control Panel(Cupola360Studio form, string name)
