@@ -234,6 +234,10 @@ namespace Cupola360_Studio
             float video_scale_ratio = (float)((m_actual_width * m_video_ratio) * (1.0 / m_video_ratio)) / panelMainMiddle.Width;
             m_WindowCreator.SetCurrectBasePositionOffset((int)(m_current_base_position_offset / video_scale_ratio));
 
+            // The FOV type comes from the core before the ROIs are queued, so the clamp below
+            // already knows a 360 camera on the first connection.
+            m_is_360_fov = IVCCoreService_inst.GetIs360FOV();
+
             if (rois != null && rois.Count > 0)
             {
                 for (int i = 0; i < rois.Count; i++)
@@ -249,8 +253,7 @@ namespace Cupola360_Studio
                     }
 
                     // Horizontal clamping is skipped for 360 views, where a rect may cross the
-                    // frame seam. m_is_360_fov is read before its update below, so this uses the
-                    // value from the previous call.
+                    // frame seam.
                     if (!m_is_360_fov)
                     {
                         if (mf_pos_x < 0)
@@ -278,9 +281,8 @@ namespace Cupola360_Studio
                 }
             }
 
-            // FOV type and beamforming come from the core only after the ROIs are queued, and the
-            // UI buttons chosen below depend on them.
-            m_is_360_fov = IVCCoreService_inst.GetIs360FOV();
+            // Beamforming comes from the core after the ROIs are queued; the UI buttons chosen
+            // below depend on it and on the FOV type.
             // A forced enable wins over a forced disable; with neither set, the core decides.
             if (m_force_enable_doa)
             {
