@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
@@ -83,10 +85,16 @@ namespace Cupola360_Studio.Tests
         public static void Close(Cupola360Studio form)
         {
             Pump(() => Get<Control>(form, "buttonRetry").Visible || Get<FormBackdoor>(form, "m_form_backdoor").labelLatency.Text != "-");
-            System.Windows.Forms.Timer cpu_timer = Get<System.Windows.Forms.Timer>(Get<object>(form, "m_cpu_monitor"), "cpu_monitor_timer");
-            if (cpu_timer != null)
+            // the timers would go on acting on the static state that the next form shares
+            foreach (object owner in new[] { form, Get<object>(form, "m_cpu_monitor") })
             {
-                cpu_timer.Stop();
+                foreach (FieldInfo field in owner.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
+                {
+                    if (field.FieldType == typeof(System.Windows.Forms.Timer) && field.GetValue(owner) != null)
+                    {
+                        ((System.Windows.Forms.Timer)field.GetValue(owner)).Stop();
+                    }
+                }
             }
             Set(form, "m_true_exit", true);
             form.Close();
@@ -103,6 +111,37 @@ namespace Cupola360_Studio.Tests
                 Application.DoEvents();
                 Thread.Sleep(10);
             }
+        }
+
+        /// <summary>
+        /// While during runs, hands every window of type T that shows (a modal one included) to
+        /// answer, once; returns how many showed.
+        /// </summary>
+        public static int Answer<T>(Action<T> answer, Action during, Func<T, bool> which = null) where T : Form
+        {
+            List<Form> seen = new List<Form>();
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 20 };
+            timer.Tick += (sender, e) =>
+            {
+                foreach (T window in Application.OpenForms.OfType<T>().ToList())
+                {
+                    if (window.Visible && !seen.Contains(window) && (which == null || which(window)))
+                    {
+                        seen.Add(window);
+                        answer(window);
+                    }
+                }
+            };
+            timer.Start();
+            try
+            {
+                during();
+            }
+            finally
+            {
+                timer.Dispose();
+            }
+            return seen.Count;
         }
 
         public static void Pump(int ms)
