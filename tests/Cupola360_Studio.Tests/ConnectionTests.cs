@@ -41,6 +41,10 @@ namespace Cupola360_Studio.Tests
             Assert.Equal(10 * 1920 / edit_window.Width, x);
             Assert.Equal(60 * 1920 / edit_window.Width, x + w);
 
+            // hovering the rect shows its tip
+            Mouse(edit_window, "OnMouseMove", MouseButtons.None, 30, 20);
+            Assert.Equal(0, Get<int>(Get<NativeWindow>(form, "m_WindowCreator"), "hovered_rect"));
+
             Mouse(edit_window, "OnMouseDown", MouseButtons.Right, 30, 20);
             ContextMenuStrip rect_menu = Get<ContextMenuStrip>(form, "rectContextMenu");
             Assert.True(rect_menu.Visible);
