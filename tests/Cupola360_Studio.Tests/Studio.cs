@@ -85,7 +85,15 @@ namespace Cupola360_Studio.Tests
         public static void Close(Cupola360Studio form)
         {
             Pump(() => Get<Control>(form, "buttonRetry").Visible || Get<FormBackdoor>(form, "m_form_backdoor").labelLatency.Text != "-");
-            // the timers would go on acting on the static state that the next form shares
+            StopTimers(form);
+            Set(form, "m_true_exit", true);
+            form.Close();
+            form.Dispose();
+        }
+
+        /// <summary>A closed form's timers would go on acting on the static state that the next form shares.</summary>
+        public static void StopTimers(Cupola360Studio form)
+        {
             foreach (object owner in new[] { form, Get<object>(form, "m_cpu_monitor") })
             {
                 foreach (FieldInfo field in owner.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
@@ -96,9 +104,6 @@ namespace Cupola360_Studio.Tests
                     }
                 }
             }
-            Set(form, "m_true_exit", true);
-            form.Close();
-            form.Dispose();
         }
 
         /// <summary>Runs the message loop until the condition holds; fails after the timeout.</summary>

@@ -153,6 +153,7 @@ namespace Cupola360_Studio.Tests
             Click(form, "exitToolStripMenuItem");
             Pump(100);
             Assert.True(form.IsDisposed);
+            StopTimers(form);
         }
 
         [Fact]
