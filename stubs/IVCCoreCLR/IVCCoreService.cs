@@ -12,7 +12,8 @@ namespace IVCCoreCLR
     /// <summary>
     /// Keeps what the studio tells it and answers from that. The camera it opens is chosen by the
     /// IVC_STANDIN_CAMERA setting: uvc (360° USB camera, the default), uvc180 (180° USB camera) or
-    /// none (no USB camera). Events are raised from its own threads, as the engine does.
+    /// none (no USB camera). Events are raised from its own threads, as the engine does; the
+    /// IVC_STANDIN_EVENTS setting names error and driver events to raise when a camera opens.
     /// </summary>
     public class IVCCoreService
     {
@@ -25,6 +26,7 @@ namespace IVCCoreCLR
         readonly string config_path;
         readonly bool perspective_projection;
         readonly string camera = Environment.GetEnvironmentVariable("IVC_STANDIN_CAMERA") ?? "uvc";
+        readonly string events = Environment.GetEnvironmentVariable("IVC_STANDIN_EVENTS") ?? "";
         EventCallback callback;
         IntPtr display_window, edit_window;
 
@@ -82,10 +84,26 @@ namespace IVCCoreCLR
             {
                 callback.CurrentOutputResolution(video_width, video_height);
                 callback.FirstVideoFrameArrived();
+                RaiseRequestedEvents();
                 callback.InputFPSUpdated(30f);
                 callback.OutputFPSUpdated(30f);
                 callback.LatencyUpdated((long)(DateTime.Now - opened_at).TotalMilliseconds);
             });
+        }
+
+        /// <summary>The events named in IVC_STANDIN_EVENTS, in that order.</summary>
+        void RaiseRequestedEvents()
+        {
+            foreach (string name in events.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                switch (name.Trim())
+                {
+                    case "UVCCameraNotWorking": callback.UVCCameraNotWorking(); break;
+                    case "OnVideoRendererError": callback.OnVideoRendererError(); break;
+                    case "IsVirtualDriverRunning": callback.IsVirtualDriverRunning(true); break;
+                    case "VideoDeviceLost": callback.VideoDeviceLost(); break;
+                }
+            }
         }
 
         void Raise(Action raise)

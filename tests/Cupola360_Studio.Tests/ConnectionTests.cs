@@ -90,9 +90,8 @@ namespace Cupola360_Studio.Tests
         public void CameraNotWorkingShowsErrorWithRetry()
         {
             ClearUserState();
-            Cupola360Studio form = Connected();
-            Get<EventCallback>(form, "EventCallbackImpl_inst").UVCCameraNotWorking();
-            Pump(() => Panel(form, "buttonRetry").Visible);
+            Cupola360Studio form = Create(engine_events: "UVCCameraNotWorking");
+            Pump(() => Get<bool>(form, "m_first_frame_arrived") && Panel(form, "buttonRetry").Visible);
             Assert.Equal("The camera is not working. Reconnect it, then retry.", Panel(form, "labelConnectionError").Text);
             Assert.False(Panel(form, "panelTools").Enabled);
             Close(form);

@@ -55,11 +55,10 @@ namespace Cupola360_Studio.Tests
         public void RenderErrorNoticeShowsOnceARun()
         {
             ClearUserState();
-            Cupola360Studio form = Connected();
+            Cupola360Studio form = null;
             int notices = Answer<FormRenderErrorNotify>(notice => notice.Close(), () =>
             {
-                Get<EventCallback>(form, "EventCallbackImpl_inst").OnVideoRendererError();
-                Get<EventCallback>(form, "EventCallbackImpl_inst").OnVideoRendererError();
+                form = Connected(engine_events: "OnVideoRendererError,OnVideoRendererError");
                 Pump(500);
             });
             Assert.Equal(1, notices);

@@ -54,9 +54,10 @@ namespace Cupola360_Studio.Tests
             }
         }
 
-        public static Cupola360Studio Create(string camera = "uvc", bool show = true)
+        public static Cupola360Studio Create(string camera = "uvc", bool show = true, string engine_events = null)
         {
             Environment.SetEnvironmentVariable("IVC_STANDIN_CAMERA", camera);
+            Environment.SetEnvironmentVariable("IVC_STANDIN_EVENTS", engine_events);
             // the form keeps its state in static fields; each test starts from their initial values
             typeof(Cupola360Studio).TypeInitializer.Invoke(null, null);
             string culture_name = Program.GetCultureName(exe_folder);
@@ -73,9 +74,9 @@ namespace Cupola360_Studio.Tests
         }
 
         /// <summary>Shows the form and waits for the stand-in's USB camera to be connected.</summary>
-        public static Cupola360Studio Connected(string camera = "uvc")
+        public static Cupola360Studio Connected(string camera = "uvc", string engine_events = null)
         {
-            Cupola360Studio form = Create(camera);
+            Cupola360Studio form = Create(camera, engine_events: engine_events);
             Pump(() => Get<bool>(form, "m_first_frame_arrived") && !Panel(form, "panelConnectionError").Visible && Get<int>(form, "m_enabled_display_mode_max_group") > 0);
             Pump(200);
             return form;

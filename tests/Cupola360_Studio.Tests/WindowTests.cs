@@ -106,6 +106,17 @@ namespace Cupola360_Studio.Tests
         }
 
         [Fact]
+        public void VirtualDriverRunningEntersSimpleUI()
+        {
+            ClearUserState();
+            Cupola360Studio form = Connected(engine_events: "IsVirtualDriverRunning");
+            Pump(() => !Panel(form, "panelOptions").Visible);
+            Assert.True(Get<bool>(form, "m_is_simple_UI"));
+            Assert.False(Panel(form, "menuStrip").Visible);
+            Close(form);
+        }
+
+        [Fact]
         public void SectionsFoldAndUnfold()
         {
             ClearUserState();
