@@ -401,6 +401,7 @@ namespace Cupola360_Studio
             Thread online_thread = new Thread(() =>
             {
                 Client_online(1);
+                NoticeStepDone();
             });
             online_thread.Start();
         }

@@ -395,6 +395,18 @@ namespace Cupola360_Studio
                 BeginInvoke(delegate_show_fw_update, new object[] { 1 });
             }
 
+            NoticeStepDone();
+
+            // The tray icon is made visible only after the update prompt above has been queued.
+            notifyIcon.Visible = true;
+
+            m_WindowCreator.CreateWindows(panelMainMiddle, m_form_navigator.panelVideo);
+            StartCameraSearch();
+        }
+
+        /// <summary>Shows the bell for a notice newer than the last one opened; runs once the online answer is in.</summary>
+        private void CheckNotification()
+        {
             if (Osc_api_handler_inst.HasNotification())
             {
                 // The time of the last notification shown is stored per user in the registry as an
@@ -432,12 +444,6 @@ namespace Cupola360_Studio
                     BeginInvoke(delegate_show_notification);
                 }
             }
-
-            // The tray icon is made visible only after the prompts above have been queued.
-            notifyIcon.Visible = true;
-
-            m_WindowCreator.CreateWindows(panelMainMiddle, m_form_navigator.panelVideo);
-            StartCameraSearch();
         }
 
         private void ShowNotification()

@@ -49,6 +49,7 @@ namespace Cupola360_Studio
         private bool m_show_studio_update = false;
         private bool m_downloading_update = false;
         private int m_auto_detect_light_idx = 0;
+        private int m_notice_steps_done = 0;
         private static Size m_general_UI_minimum_size;
 
         private bool m_show_wer_form

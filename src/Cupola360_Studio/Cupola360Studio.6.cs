@@ -6,6 +6,7 @@ using System.Drawing.Imaging;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
 
@@ -599,6 +600,25 @@ namespace Cupola360_Studio
             if (Version.TryParse(Osc_api_handler_inst.GetLatestVersion(), out latest) && Version.TryParse(Application.ProductVersion, out current) && latest > current)
             {
                 m_show_studio_update = true;
+            }
+        }
+
+        /// <summary>
+        /// The window was shown, or the online answer came in (or the call failed): the second of
+        /// the two checks for a notice on the UI thread. The window never waits for the service.
+        /// </summary>
+        private void NoticeStepDone()
+        {
+            if (Interlocked.Increment(ref m_notice_steps_done) == 2)
+            {
+                try
+                {
+                    BeginInvoke(new delegate_(CheckNotification));
+                }
+                catch (InvalidOperationException)
+                {
+                    DebugPrint("The window closed before the online answer came");
+                }
             }
         }
 

@@ -33,18 +33,6 @@ namespace Cupola360_Studio.Tests
             }
         }
 
-        /// <summary>Builds the form, waits for the online answer, then shows it as a start does.</summary>
-        static Cupola360Studio StartAfterOnlineAnswer()
-        {
-            int calls = global::OnlineService.OnlineService.client_online_calls.Count;
-            Cupola360Studio form = Create(show: false);
-            Pump(() => global::OnlineService.OnlineService.client_online_calls.Count > calls);
-            Pump(200);
-            form.Show();
-            Pump(() => Get<bool>(form, "m_first_frame_arrived"));
-            return form;
-        }
-
         /// <summary>
         /// Clicks a control that opens a web page. Mono here cannot open one and raises
         /// Win32Exception, which shows that a named page was asked for.
@@ -67,17 +55,20 @@ namespace Cupola360_Studio.Tests
         {
             ClearUserState();
             StartService(data => { });
-            Cupola360Studio form = StartAfterOnlineAnswer();
-            Assert.StartsWith("status=1 version=", global::OnlineService.OnlineService.client_online_calls[0]);
+            // shown at once, as Program does; the bell comes when the answer is in
+            Cupola360Studio form = Create();
             Button bell = Get<Button>(form, "buttonNotification");
             Pump(() => bell.Visible);
+            Assert.StartsWith("status=1 version=", global::OnlineService.OnlineService.client_online_calls[0]);
             Assert.True(Get<Timer>(form, "m_NotifyAnimation_timer").Enabled);
             Assert.True(ClickOpensPage(form, "buttonNotification"));
             Assert.False(bell.Visible);
             Assert.Equal("12/1/2026 9:00:00 AM", Registry.CurrentUser.OpenSubKey(registry_path).GetValue("latest_notification_date_time"));
             Close(form);
 
-            form = StartAfterOnlineAnswer();
+            // the next start, once the same notice has come in again, shows no bell
+            form = Create();
+            Pump(() => (bool)Call(Get<object>(form, "Osc_api_handler_inst"), "HasNotification"));
             Pump(300);
             Assert.False(Get<Button>(form, "buttonNotification").Visible);
             Close(form);
