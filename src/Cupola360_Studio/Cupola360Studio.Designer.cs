@@ -465,36 +465,38 @@ namespace Cupola360_Studio
             this.buttonResetEffect.FlatStyle = FlatStyle.Flat;
             this.buttonResetEffect.FlatAppearance.BorderSize = 0;
             this.buttonResetEffect.Click += new System.EventHandler(this.buttonResetEffect_Click);
-            this.labelEV.AutoSize = true;
-            this.labelEV.Location = new Point(10, 40);
-            this.trackBarEV.Bounds = new Rectangle(10, 58, 250, 30);
-            this.trackBarEV.ValueChanged += new System.EventHandler(this.trackBar_ValueChanged);
-            this.labelLighting.AutoSize = true;
-            this.labelLighting.Location = new Point(10, 92);
-            this.trackBarLighting.Bounds = new Rectangle(10, 110, 250, 30);
-            this.trackBarLighting.ValueChanged += new System.EventHandler(this.trackBar_ValueChanged);
-            this.label3DNR.AutoSize = true;
-            this.label3DNR.Location = new Point(10, 144);
-            this.trackBar3DNR.Bounds = new Rectangle(10, 162, 250, 30);
-            this.trackBar3DNR.ValueChanged += new System.EventHandler(this.trackBar_ValueChanged);
-            this.labelGamma.AutoSize = true;
-            this.labelGamma.Location = new Point(10, 196);
-            this.trackBarGamma.Bounds = new Rectangle(10, 214, 250, 30);
-            this.trackBarGamma.ValueChanged += new System.EventHandler(this.trackBar_ValueChanged);
+            // AutoSize goes off before the bounds are set; with it on, a slider takes 45 px. Each
+            // row is a label of up to 22 px and a 30-px slider.
             foreach (TrackBar track_bar in new[] { this.trackBarEV, this.trackBarLighting, this.trackBar3DNR, this.trackBarGamma })
             {
                 track_bar.AutoSize = false;
                 track_bar.TickStyle = TickStyle.None;
             }
+            this.labelEV.AutoSize = true;
+            this.labelEV.Location = new Point(10, 40);
+            this.trackBarEV.Bounds = new Rectangle(10, 62, 250, 30);
+            this.trackBarEV.ValueChanged += new System.EventHandler(this.trackBar_ValueChanged);
+            this.labelLighting.AutoSize = true;
+            this.labelLighting.Location = new Point(10, 92);
+            this.trackBarLighting.Bounds = new Rectangle(10, 114, 250, 30);
+            this.trackBarLighting.ValueChanged += new System.EventHandler(this.trackBar_ValueChanged);
+            this.label3DNR.AutoSize = true;
+            this.label3DNR.Location = new Point(10, 144);
+            this.trackBar3DNR.Bounds = new Rectangle(10, 166, 250, 30);
+            this.trackBar3DNR.ValueChanged += new System.EventHandler(this.trackBar_ValueChanged);
+            this.labelGamma.AutoSize = true;
+            this.labelGamma.Location = new Point(10, 196);
+            this.trackBarGamma.Bounds = new Rectangle(10, 218, 250, 30);
+            this.trackBarGamma.ValueChanged += new System.EventHandler(this.trackBar_ValueChanged);
             this.labelFlicker.AutoSize = true;
-            this.labelFlicker.Location = new Point(10, 252);
-            this.button50HZ.Bounds = new Rectangle(80, 246, 56, 26);
+            this.labelFlicker.Location = new Point(10, 256);
+            this.button50HZ.Bounds = new Rectangle(80, 250, 56, 26);
             this.button50HZ.FlatStyle = FlatStyle.Flat;
             this.button50HZ.Click += new System.EventHandler(this.button50HZ_Click);
-            this.button60HZ.Bounds = new Rectangle(142, 246, 56, 26);
+            this.button60HZ.Bounds = new Rectangle(142, 250, 56, 26);
             this.button60HZ.FlatStyle = FlatStyle.Flat;
             this.button60HZ.Click += new System.EventHandler(this.button60HZ_Click);
-            this.buttonAuto.Bounds = new Rectangle(204, 246, 56, 26);
+            this.buttonAuto.Bounds = new Rectangle(204, 250, 56, 26);
             this.buttonAuto.FlatStyle = FlatStyle.Flat;
             this.buttonAuto.Click += new System.EventHandler(this.buttonAuto_Click);
             this.panelContainPoweredBy.Dock = DockStyle.Bottom;

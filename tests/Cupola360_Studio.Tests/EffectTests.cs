@@ -25,6 +25,24 @@ namespace Cupola360_Studio.Tests
         }
 
         [Fact]
+        public void EffectRowsDoNotOverlapInAnyLanguage()
+        {
+            ClearUserState();
+            Cupola360Studio form = Connected();
+            string[] rows = { "labelEV", "trackBarEV", "labelLighting", "trackBarLighting", "label3DNR", "trackBar3DNR", "labelGamma", "trackBarGamma", "button50HZ" };
+            foreach (string culture in new[] { "ja-JP", "zh-TW", "en-US" })
+            {
+                form.ChangeFormTexts(culture);
+                for (int i = 1; i < rows.Length; ++i)
+                {
+                    Assert.True(Panel(form, rows[i - 1]).Bottom <= Panel(form, rows[i]).Top, culture + " " + rows[i]);
+                }
+                Assert.True(Panel(form, "button50HZ").Bottom <= Panel(form, "panelEffect").Height);
+            }
+            Close(form);
+        }
+
+        [Fact]
         public void FlickerButtonsAndMirrorReachTheEngine()
         {
             ClearUserState();
