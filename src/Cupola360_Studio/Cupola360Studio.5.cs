@@ -196,7 +196,11 @@ namespace Cupola360_Studio
         {
             panelConnectionError.Show();
             labelConnectionError.Text = text;
-            labelConnectionError.Left = panelConnectionError.Width / 2 - labelConnectionError.Width / 2;
+            // centred below the docked navigator, which covers the panel's top quarter of its width
+            int centre = panelConnectionError.Width / 2;
+            pictureBoxConnectionError.Location = new Point(centre - pictureBoxConnectionError.Width / 2, panelConnectionError.Width / 4 + 40);
+            labelConnectionError.Location = new Point(centre - labelConnectionError.Width / 2, pictureBoxConnectionError.Bottom + 12);
+            buttonRetry.Location = new Point(centre - buttonRetry.Width / 2, labelConnectionError.Bottom + 12);
             pictureBoxConnectionError.Visible = error;
             buttonRetry.Visible = error;
             pictureBoxUVC.Hide();

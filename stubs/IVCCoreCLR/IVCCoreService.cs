@@ -91,9 +91,16 @@ namespace IVCCoreCLR
             });
         }
 
-        /// <summary>The events named in IVC_STANDIN_EVENTS, in that order.</summary>
+        /// <summary>
+        /// The events named in IVC_STANDIN_EVENTS, in that order, a moment after the first frame:
+        /// the engine notices these while the video runs, after the open call has returned.
+        /// </summary>
         void RaiseRequestedEvents()
         {
+            if (events.Trim() != "")
+            {
+                Thread.Sleep(500);
+            }
             foreach (string name in events.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 switch (name.Trim())

@@ -93,6 +93,8 @@ namespace Cupola360_Studio.Tests
             Cupola360Studio form = Create(engine_events: "UVCCameraNotWorking");
             Pump(() => Get<bool>(form, "m_first_frame_arrived") && Panel(form, "buttonRetry").Visible);
             Assert.Equal("The camera is not working. Reconnect it, then retry.", Panel(form, "labelConnectionError").Text);
+            // the message shows below the navigator docked over the panel
+            Assert.True(Panel(form, "labelConnectionError").PointToScreen(Point.Empty).Y >= Get<FormNavigator>(form, "m_form_navigator").Bottom);
             Assert.False(Panel(form, "panelTools").Enabled);
             Close(form);
         }

@@ -20,7 +20,7 @@ namespace Cupola360_Studio.Tests
             Assert.Equal(0f, Get<float>(Engine(form), "ev"));
             Assert.Equal("Custom", Get<ComboBox>(form, "customComboBoxPresets").SelectedItem);
             // EV and gamma follow within a second, the newest value only
-            Pump(() => Get<float>(Engine(form), "ev") == 1f && Get<int>(Engine(form), "gamma") == 8, 2500);
+            Pump(() => Get<float>(Engine(form), "ev") == 1f && Get<int>(Engine(form), "gamma") == 8);
             Close(form);
         }
 
@@ -48,9 +48,9 @@ namespace Cupola360_Studio.Tests
             ClearUserState();
             Cupola360Studio form = Connected();
             Click(form, "button50HZ");
-            Pump(() => Get<int>(Engine(form), "flicker") == 1, 2500);
+            Pump(() => Get<int>(Engine(form), "flicker") == 1);
             Click(form, "button60HZ");
-            Pump(() => Get<int>(Engine(form), "flicker") == 2, 2500);
+            Pump(() => Get<int>(Engine(form), "flicker") == 2);
             Click(form, "buttonImageMirror");
             Assert.True(Get<bool>(Engine(form), "mirror"));
             Assert.Same(Get<ResourceLoader>(form, "m_resource_loader").image_switch_on, Get<Button>(form, "buttonImageMirror").Image);
@@ -146,7 +146,7 @@ namespace Cupola360_Studio.Tests
             Cupola360Studio form = Connected();
             Button base_button = Get<Button>(form, "roundedButtonEditBasePosition");
             Assert.Equal("Edit base position", base_button.Text);
-            Pump(() => base_button.Text == "", 5000);
+            Pump(() => base_button.Text == "");
             Call(base_button, "OnMouseEnter", System.EventArgs.Empty);
             Assert.Equal("Edit base position", base_button.Text);
             Close(form);
