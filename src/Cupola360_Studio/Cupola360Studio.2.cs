@@ -766,6 +766,7 @@ namespace Cupola360_Studio
                 // set after the display mode, and manual editing is turned off.
                 IVCCoreService_inst.SetDisplaymode(DisplayMode.FocusMode);
                 IVCCoreService_inst.EnableDrawRect(true);
+                m_WindowCreator.EnterPIPMode(false);
                 m_WindowCreator.Enable180MoveIcon(false);
                 EnterFocusManaulMode(false);
                 IVCCoreService_inst.SetFocusModePolicy(FocusMode_Pattern.Focus_BodyFit);
@@ -795,6 +796,7 @@ namespace Cupola360_Studio
                 HidePinOption(true);
                 IVCCoreService_inst.SetDisplaymode(DisplayMode.FocusMode);
                 IVCCoreService_inst.EnableDrawRect(true);
+                m_WindowCreator.EnterPIPMode(false);
                 m_WindowCreator.Enable180MoveIcon(false);
                 EnterFocusManaulMode(false);
                 IVCCoreService_inst.SetFocusModePolicy(FocusMode_Pattern.Focus_AudioFit);

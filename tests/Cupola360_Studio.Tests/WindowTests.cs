@@ -30,6 +30,12 @@ namespace Cupola360_Studio.Tests
             AssertMode(form, "buttonGridMode", DisplayMode.GridMode, FocusMode_Pattern.Focus_AudioFit, true);
             AssertMode(form, "buttonPipMode", DisplayMode.PIPMode, FocusMode_Pattern.Focus_AudioFit, true);
             Assert.False(Get<ToolStripMenuItem>(form, "pinToolStripMenuItem").Available);
+            // leaving PIP for bodyfit or audiofit ends the presenter tips
+            Click(form, "buttonDisplayModeBodyfit");
+            Assert.False(Get<bool>(Get<NativeWindow>(form, "m_WindowCreator"), "pip_mode"));
+            Click(form, "buttonPipMode");
+            Click(form, "buttonDisplayModeAudiofit");
+            Assert.False(Get<bool>(Get<NativeWindow>(form, "m_WindowCreator"), "pip_mode"));
             AssertMode(form, "buttonSpeakerMode", DisplayMode.SpeakerMode, FocusMode_Pattern.Focus_AudioFit, true);
             // a second click with both speaker variants enabled switches to the single speaker
             AssertMode(form, "buttonSpeakerMode", DisplayMode.SingleSpeakerMode, FocusMode_Pattern.Focus_AudioFit, true);
