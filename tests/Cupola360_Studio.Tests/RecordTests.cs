@@ -17,7 +17,7 @@ namespace Cupola360_Studio.Tests
             File.Delete("saved_snapshot1.jpg");
             Cupola360Studio form = Connected();
             Engine(form).AddDefaultManualRect(480, 240, 480, 240);
-            Engine(form).AddDefaultManualRect(1440, 0, 240, 480);
+            Engine(form).AddDefaultManualRect(1800, 0, 240, 480);
             Click(form, "buttonImageMirror");
             int dialogs = Answer<FormSaveROIs>(dialog =>
             {
@@ -37,16 +37,19 @@ namespace Cupola360_Studio.Tests
             Assert.True((bool)records["records"][0]["mirror"]);
             Close(form);
 
-            // the selected record comes back at the next connection, and Load configuration applies it at once
+            // the selected record comes back at the next connection, a rect across the 360 seam unclamped,
+            // and Load configuration applies it at once
             form = Connected();
             Assert.Equal(2, Engine(form).GetRectsCount());
+            int x = 0, y = 0, w = 0, h = 0;
+            Engine(form).GetRectParam(1, ref x, ref y, ref w, ref h);
+            Assert.Equal(new[] { 1800, 0, 240, 480 }, new[] { x, y, w, h });
             Assert.True(Get<bool>(Engine(form), "mirror"));
             Click(form, "removeAllROIsToolStripMenuItem");
             Click(form, "buttonImageMirror");
             Click(form, "record1ToolStripMenuItem");
-            int x = 0, y = 0, w = 0, h = 0;
             Engine(form).GetRectParam(1, ref x, ref y, ref w, ref h);
-            Assert.Equal(new[] { 1440, 0, 240, 480 }, new[] { x, y, w, h });
+            Assert.Equal(new[] { 1800, 0, 240, 480 }, new[] { x, y, w, h });
             Assert.True(Get<bool>(Engine(form), "mirror"));
             Close(form);
         }
