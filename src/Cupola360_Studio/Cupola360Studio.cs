@@ -127,6 +127,7 @@ namespace Cupola360_Studio
                 // unreadable language file is never remembered.
                 var registry = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(string.Format("Software\\PRILALOR\\{0}", typeof(Program).Assembly.GetName().Name));
                 registry.SetValue("culture_name", culture_name);
+                registry.Close();
             }
         }
 
@@ -275,6 +276,7 @@ namespace Cupola360_Studio
                     }
                     else
                     {
+                        this.Top += this.Height - this.MinimumSize.Height;
                         this.Height = this.MinimumSize.Height;
                     }
                     m_resize_time = DateTime.Now;
@@ -305,6 +307,7 @@ namespace Cupola360_Studio
                     }
                     else
                     {
+                        this.Top += this.Height - this.MinimumSize.Height;
                         this.Height = this.MinimumSize.Height;
                     }
                 }
@@ -353,6 +356,7 @@ namespace Cupola360_Studio
                     }
                     else
                     {
+                        this.Left += this.Width - this.MinimumSize.Width;
                         this.Width = this.MinimumSize.Width;
                     }
                     m_resize_time = DateTime.Now;
@@ -382,6 +386,7 @@ namespace Cupola360_Studio
                     }
                     else
                     {
+                        this.Left += this.Width - this.MinimumSize.Width;
                         this.Width = this.MinimumSize.Width;
                     }
                 }
