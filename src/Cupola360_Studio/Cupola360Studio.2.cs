@@ -116,6 +116,7 @@ namespace Cupola360_Studio
 
             // initial key values
             key_hw_acc.SetValue("use_gpu", IVCCoreService_inst.GetOpenCLEnabled() ? 1 : 0);
+            key_hw_acc.Close();
 
             // init components
             InitializeComponent();
@@ -626,6 +627,7 @@ namespace Cupola360_Studio
             // Set default tracking parameters
             RegistryKey key_tracking_status = Registry.CurrentUser.CreateSubKey(string.Format("Software\\PRILALOR\\{0}", typeof(Program).Assembly.GetName().Name));
             int tracking_status = (int)key_tracking_status.GetValue("auto_tracking", 0);
+            key_tracking_status.Close();
             if (m_new_detect_layout)
             {
                 // With the new layout, saved tracking wins over launch-time detection. If neither

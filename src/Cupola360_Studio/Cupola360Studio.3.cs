@@ -411,7 +411,11 @@ namespace Cupola360_Studio
             {
                 // The time of the last notification shown is stored per user in the registry as an
                 // en-US formatted string. An empty value means none has been recorded yet.
-                string latest_noti = (string)Microsoft.Win32.Registry.CurrentUser.CreateSubKey(string.Format("Software\\PRILALOR\\{0}", typeof(Program).Assembly.GetName().Name)).GetValue("latest_notification_date_time", "");
+                string latest_noti;
+                using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(string.Format("Software\\PRILALOR\\{0}", typeof(Program).Assembly.GetName().Name)))
+                {
+                    latest_noti = (string)key.GetValue("latest_notification_date_time", "");
+                }
                 DateTime latest_noti_date_time = new DateTime();
                 if (!string.IsNullOrEmpty(latest_noti))
                 {
@@ -537,6 +541,11 @@ namespace Cupola360_Studio
                     Graphics imgGraph = Graphics.FromImage(bitmap);
                     imgGraph.DrawImage(left_half, output_base_pos_offset, 0, left_half.Width, left_half.Height);
                     imgGraph.DrawImage(right_half, 0, 0, right_half.Width, right_half.Height);
+                    imgGraph.Dispose();
+                    left_half.Dispose();
+                    right_half.Dispose();
+                    tmpbitmap.Dispose();
+                    img.Dispose();
                     img = bitmap;
                 }
 
@@ -658,6 +667,9 @@ namespace Cupola360_Studio
                     img.Save(ROIfilePath);
 
                 }
+                formSaveROIs.Dispose();
+                img_show.Dispose();
+                img.Dispose();
             } else
             {
                 DebugPrint("Snapshot did not exists.");
@@ -666,7 +678,7 @@ namespace Cupola360_Studio
 
         public void DrawLineInt(ref Image image, int x, int y, int width, int height, int pen_width)
         {
-            Pen dottedPen = new Pen(m_button_color, (float)pen_width);
+            using (Pen dottedPen = new Pen(m_button_color, (float)pen_width))
             using (Graphics g = Graphics.FromImage(image))
             {
                 // A rectangle that runs past the right edge is split in two. For example, with

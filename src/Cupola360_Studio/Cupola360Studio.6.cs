@@ -382,6 +382,7 @@ namespace Cupola360_Studio
             SetTrackBarValue(trackBarGamma, (int)key.GetValue("gamma", defaults.gamma));
             SetFlickerSetting((int)key.GetValue("flicker", defaults.flicker));
             ChangePresetSelection((int)key.GetValue("preset", 0));
+            key.Close();
             m_apply_custom_value = true;
         }
 
@@ -395,6 +396,7 @@ namespace Cupola360_Studio
             key.SetValue("flicker", m_currentFlickerSetting);
             key.SetValue("preset", customComboBoxPresets.SelectedIndex);
             key.SetValue("auto_tracking", m_auto_detect_tracking_enabled ? 1 : 0);
+            key.Close();
         }
 
         #endregion
@@ -644,7 +646,10 @@ namespace Cupola360_Studio
         {
             m_NotifyAnimation_timer.Stop();
             buttonNotification.Hide();
-            StudioRegistryKey().SetValue("latest_notification_date_time", Osc_api_handler_inst.GetNotificationTime().ToString(new CultureInfo("en-US")));
+            using (RegistryKey key = StudioRegistryKey())
+            {
+                key.SetValue("latest_notification_date_time", Osc_api_handler_inst.GetNotificationTime().ToString(new CultureInfo("en-US")));
+            }
             Process.Start(Osc_api_handler_inst.GetNotificationLink());
         }
 

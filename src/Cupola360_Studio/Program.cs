@@ -43,6 +43,7 @@ namespace Cupola360_Studio
         {
             RegistryKey key = Registry.CurrentUser.CreateSubKey(string.Format("Software\\PRILALOR\\{0}", typeof(Program).Assembly.GetName().Name));
             string culture_name = (string)key.GetValue("culture_name", CultureInfo.CurrentUICulture.Name);
+            key.Close();
             if (!File.Exists(Path.Combine(exe_folder, "customfiles", "Localization_" + culture_name + ".json")))
             {
                 culture_name = "en-US";
