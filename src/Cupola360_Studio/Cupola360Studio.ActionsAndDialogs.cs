@@ -117,9 +117,9 @@ namespace Cupola360_Studio
             {
                 int x = 0, y = 0, width = 0, height = 0;
                 // Arrow keys move the manual focus rectangle in 5-pixel steps, in mode 0 only
-                // while display mode 5 is active, and in mode 2 always. Width and height are read
+                // while focus mode is active, and in mode 2 always. Width and height are read
                 // and written back unchanged, so only the position moves.
-                if ((editing_mode == 0 && m_currentDisplaymode == 5) || editing_mode == 2)
+                if ((editing_mode == 0 && m_currentDisplaymode == (int)MainWindowMode.Mode_Focus) || editing_mode == 2)
                 {
                     if (keyData == Keys.Up || keyData == Keys.Down || keyData == Keys.Left || keyData == Keys.Right)
                     {

@@ -36,9 +36,9 @@ namespace Cupola360_Studio
 
         public void OnAutoDetectDone()
         {
-            // Display mode 1 only stops the face animation, and only with the new detect layout
+            // Compose mode only stops the face animation, and only with the new detect layout
             // while tracking is off.
-            if (m_currentDisplaymode == 1)
+            if (m_currentDisplaymode == (int)MainWindowMode.Mode_Compose)
             {
                 if (m_new_detect_layout && !m_auto_detect_tracking_enabled)
                 {
@@ -536,8 +536,8 @@ namespace Cupola360_Studio
                 return false;
             }
 
-            // Display modes 7 and 8 have no rect picking on the edit view.
-            if (m_currentDisplaymode == 7 || m_currentDisplaymode == 8)
+            // Top-down and panorama modes have no rect picking on the edit view.
+            if (m_currentDisplaymode == (int)MainWindowMode.Mode_Topdown || m_currentDisplaymode == (int)MainWindowMode.Mode_Panorama)
             {
                 return false;
             }
