@@ -53,52 +53,52 @@ namespace Cupola360_Studio
 
         private void ChangeFormsFont(string font_style)
         {
-            labelDisplayMode.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
-            labelEffect.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
-            labelEV.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
-            labelFlicker.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
-            labelLighting.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
-            label3DNR.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
-            labelGamma.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
-            button50HZ.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
-            button60HZ.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
-            buttonAuto.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
-            labelAppName.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
-            customComboBoxPresets.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
-            labelAutoTracking.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
-            labelImageMirror.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
-            labelAutoDetect.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
+            labelDisplayMode.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, 0);
+            labelEffect.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, 0);
+            labelEV.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, 0);
+            labelFlicker.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, 0);
+            labelLighting.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, 0);
+            label3DNR.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, 0);
+            labelGamma.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, 0);
+            button50HZ.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, 0);
+            button60HZ.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, 0);
+            buttonAuto.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, 0);
+            labelAppName.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, 0);
+            customComboBoxPresets.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, 0);
+            labelAutoTracking.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, 0);
+            labelImageMirror.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, 0);
+            labelAutoDetect.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, 0);
             labelTools.Font = new Font(font_style, 9F);
             buttonRetry.Font = new Font(font_style, 10F);
             labelConnectionError.Font = new Font(font_style, 9F);
-            roundedButtonCancel.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
-            roundedButtonOK.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
-            roundedButtonFOV1.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
-            buttonNotification.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
-            roundedButtonFOV3.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
-            roundedButtonEditBasePosition.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
-            roundedButtonFOV2.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
-            EditToolStripMenuItem.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
-            ClearRectToolStripMenuItem.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
-            AboutToolStripMenuItem.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
-            CheckUpdateToolStripMenuItem.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
-            issueReportToolStripMenuItem.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
-            manualToolStripMenuItem.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
-            languageToolStripMenuItem.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
-            aboutToolStripMenuItem1.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
-            testOptionsToolStripMenuItem.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
-            autoTrackingToolStripMenuItem.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
-            pinToolStripMenuItem.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
-            deleteToolStripMenuItem.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
-            detectBodyToolStripMenuItem.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
-            autoTrackingToolStripMenuItem1.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
-            detectBodyToolStripMenuItem1.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
-            autoTrackingToolStripMenuItem2.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
-            removeAllROIsToolStripMenuItem.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
-            SaveROItoolStripMenuItem.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
-            loadConfigurationToolStripMenuItem.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
-            restorToolStripMenuItem.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
-            exitToolStripMenuItem.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
+            roundedButtonCancel.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, 0);
+            roundedButtonOK.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, 0);
+            roundedButtonFOV1.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, 0);
+            buttonNotification.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, 0);
+            roundedButtonFOV3.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, 0);
+            roundedButtonEditBasePosition.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, 0);
+            roundedButtonFOV2.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, 0);
+            EditToolStripMenuItem.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, 0);
+            ClearRectToolStripMenuItem.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, 0);
+            AboutToolStripMenuItem.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, 0);
+            CheckUpdateToolStripMenuItem.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, 0);
+            issueReportToolStripMenuItem.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, 0);
+            manualToolStripMenuItem.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, 0);
+            languageToolStripMenuItem.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, 0);
+            aboutToolStripMenuItem1.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, 0);
+            testOptionsToolStripMenuItem.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, 0);
+            autoTrackingToolStripMenuItem.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, 0);
+            pinToolStripMenuItem.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, 0);
+            deleteToolStripMenuItem.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, 0);
+            detectBodyToolStripMenuItem.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, 0);
+            autoTrackingToolStripMenuItem1.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, 0);
+            detectBodyToolStripMenuItem1.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, 0);
+            autoTrackingToolStripMenuItem2.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, 0);
+            removeAllROIsToolStripMenuItem.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, 0);
+            SaveROItoolStripMenuItem.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, 0);
+            loadConfigurationToolStripMenuItem.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, 0);
+            restorToolStripMenuItem.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, 0);
+            exitToolStripMenuItem.Font = new Font(font_style, 9F, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, 0);
             roundedButtonAutoDetect.Font = new Font(font_style, 9F);
             roundedButtonAutoTracking.Font = new Font(font_style, 9F);
         }
@@ -588,12 +588,12 @@ namespace Cupola360_Studio
                         // Corners are stored as fractions of the frame, in clockwise order from
                         // top-left. For example, x 960 and width 480 at width 3840 give x1 0.25
                         // and x2 0.375.
-                        r_points.x1 = (float)x / (float)m_actual_width;
-                        r_points.y1 = (float)y / (float)m_actual_height;
-                        r_points.x2 = (float)(x + width) / (float)m_actual_width;
+                        r_points.x1 = (float)x / m_actual_width;
+                        r_points.y1 = (float)y / m_actual_height;
+                        r_points.x2 = (float)(x + width) / m_actual_width;
                         r_points.y2 = r_points.y1;
                         r_points.x3 = r_points.x2;
-                        r_points.y3 = (float)(y + height) / (float)m_actual_height;
+                        r_points.y3 = (float)(y + height) / m_actual_height;
                         r_points.x4 = r_points.x1;
                         r_points.y4 = r_points.y3;
                         roi_list.Add(r_points);
@@ -643,17 +643,17 @@ namespace Cupola360_Studio
                                 // The base position is saved as a fraction of the width, so it can
                                 // be reapplied at another resolution. In the example it is 2840 /
                                 // 3840, about 0.74.
-                                json_handler_inst.SetRecordRect1List(roi_list, (float)output_base_pos_offset / (float)m_actual_width, m_current_FOV_setting, m_enable_mirror, y_offset);
+                                json_handler_inst.SetRecordRect1List(roi_list, (float)output_base_pos_offset / m_actual_width, m_current_FOV_setting, m_enable_mirror, y_offset);
                                 break;
                             }
                         case 2:
                             {
-                                json_handler_inst.SetRecordRect2List(roi_list, (float)output_base_pos_offset / (float)m_actual_width, m_current_FOV_setting, m_enable_mirror, y_offset);
+                                json_handler_inst.SetRecordRect2List(roi_list, (float)output_base_pos_offset / m_actual_width, m_current_FOV_setting, m_enable_mirror, y_offset);
                                 break;
                             }
                         case 3:
                             {
-                                json_handler_inst.SetRecordRect3List(roi_list, (float)output_base_pos_offset / (float)m_actual_width, m_current_FOV_setting, m_enable_mirror, y_offset);
+                                json_handler_inst.SetRecordRect3List(roi_list, (float)output_base_pos_offset / m_actual_width, m_current_FOV_setting, m_enable_mirror, y_offset);
                                 break;
                             }
                     }
@@ -678,7 +678,7 @@ namespace Cupola360_Studio
 
         public void DrawLineInt(ref Image image, int x, int y, int width, int height, int pen_width)
         {
-            using (Pen dottedPen = new Pen(m_button_color, (float)pen_width))
+            using (Pen dottedPen = new Pen(m_button_color, pen_width))
             using (Graphics g = Graphics.FromImage(image))
             {
                 // A rectangle that runs past the right edge is split in two. For example, with

@@ -107,8 +107,8 @@ namespace Cupola360_Studio
 
             // Keep the stored centre, then rebuild the box at 16:9 around it. Example: 1920x960
             // frame, x1 0.25, x2 0.75 gives width 960, height 540, centred on the old centre.
-            double new_pos_x = (double)(manual_focus_init_x + 0.5 * manual_focus_init_width);
-            double new_pos_y = (double)(manual_focus_init_y + 0.5 * manual_focus_init_height);
+            double new_pos_x = manual_focus_init_x + 0.5 * manual_focus_init_width;
+            double new_pos_y = manual_focus_init_y + 0.5 * manual_focus_init_height;
             // Height always follows width at 9/16, whatever height was stored.
             manual_focus_init_height = (int)(manual_focus_init_width * 9f / 16f);
 
@@ -160,8 +160,8 @@ namespace Cupola360_Studio
                 presenter_init_height = m_actual_height;
             }
 
-            double new_presenter_pos_x = (double)(presenter_init_x + 0.5 * presenter_init_width);
-            double new_presenter_pos_y = (double)(presenter_init_y + 0.5 * presenter_init_height);
+            double new_presenter_pos_x = presenter_init_x + 0.5 * presenter_init_width;
+            double new_presenter_pos_y = presenter_init_y + 0.5 * presenter_init_height;
             presenter_init_height = (int)(presenter_init_width * 9f / 16f);
 
             presenter_init_x = (int)(new_presenter_pos_x - 0.5 * presenter_init_width);

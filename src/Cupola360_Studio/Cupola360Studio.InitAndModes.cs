@@ -64,7 +64,7 @@ namespace Cupola360_Studio
 
             // Perspective projection is requested only when both the registry GPU flag is positive
             // and the JSON setting allows it. Both must hold; either one off turns it off.
-            IVCCoreService_inst = new IVCCoreService(typeof(Program).Assembly.GetName().Name, config_path, (hw_acc > 0 && json_handler_inst.GetEnablePerspectiveProjection()) ? true : false);
+            IVCCoreService_inst = new IVCCoreService(typeof(Program).Assembly.GetName().Name, config_path, hw_acc > 0 && json_handler_inst.GetEnablePerspectiveProjection());
             EventCallbackImpl_inst = new EventCallbackImpl();
             Osc_api_handler_inst = new OSC_APIHandler();
 
