@@ -214,7 +214,6 @@ namespace Cupola360_Studio
                 FormWer formWer = new FormWer(m_resource_loader.icon_close,
                                               m_resource_loader.icon_close_focus,
                                               m_resource_loader.icon_app);
-                string product_version = System.Windows.Forms.Application.ProductVersion;
                 formWer.ChangeAboutFormPosition(this.DesktopLocation.X,
                                                this.DesktopLocation.Y,
                                                this.Width,
@@ -423,12 +422,10 @@ namespace Cupola360_Studio
                     {
                         latest_noti_date_time = DateTime.Parse(latest_noti, new CultureInfo("en-US"));
                         DateTime latest_notify_time = Osc_api_handler_inst.GetNotificationTime();
-                        TimeSpan timeSpan_latest_noti = new TimeSpan(latest_noti_date_time.Ticks);
-                        TimeSpan timeSpan_latest_notify = new TimeSpan(latest_notify_time.Ticks);
                         // Duration() makes the difference absolute, so a stored time that is
                         // either earlier or later than the server notification time counts as a
                         // change.
-                        TimeSpan duration = timeSpan_latest_notify.Subtract(timeSpan_latest_noti).Duration();
+                        TimeSpan duration = (latest_notify_time - latest_noti_date_time).Duration();
 
                         // The prompt is shown whenever the two times differ by at least one whole
                         // second. A difference below one second truncates to 0 and is treated as

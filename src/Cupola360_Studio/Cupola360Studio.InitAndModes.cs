@@ -330,11 +330,10 @@ namespace Cupola360_Studio
                 CheckUpdateToolStripMenuItem.Visible = false;
                 issueReportToolStripMenuItem.Visible = false;
             }
-            // Here issue reporting is hidden when the JSON turns it off. This inner assignment
-            // always sets false, because it runs only when the getter returned false.
+            // Here issue reporting is hidden when the JSON turns it off.
             if (!json_handler_inst.GetShowIssueReport())
             {
-                issueReportToolStripMenuItem.Visible = json_handler_inst.GetShowIssueReport();
+                issueReportToolStripMenuItem.Visible = false;
             }
 
             MergeNavigatorToMainForm(true);

@@ -42,10 +42,8 @@ namespace Cupola360_Studio
         {
             if (m_auto_detect_enabled == false)
             {
-                TimeSpan timestamp = new TimeSpan(m_face_animation_time.Ticks);
-                TimeSpan currentTS = new TimeSpan(DateTime.Now.Ticks);
                 // time elapsed since the last animation update
-                TimeSpan difference = timestamp.Subtract(currentTS).Duration();
+                TimeSpan difference = (DateTime.Now - m_face_animation_time).Duration();
                 if (difference.TotalMilliseconds >= 1000.0)
                 {
                     m_auto_detect_face_scan_idx = 0;
@@ -147,10 +145,8 @@ namespace Cupola360_Studio
         /// </summary>
         private int GetResizeIntervalMs()
         {
-            TimeSpan timestamp = new TimeSpan(m_resize_time.Ticks);
-            TimeSpan currentTS = new TimeSpan(DateTime.Now.Ticks);
             // time elapsed since the last resize step
-            TimeSpan difference = timestamp.Subtract(currentTS).Duration();
+            TimeSpan difference = (DateTime.Now - m_resize_time).Duration();
             return (int)difference.TotalMilliseconds;
         }
 
